@@ -1,0 +1,257 @@
+using System;
+using System.IO;
+using System.Collections;
+using System.Text.RegularExpressions;
+
+namespace EncodeOMatic
+{
+	[Serializable]
+	public class CSSDecodeFactory : IPipeFactory
+	{
+		/////////////////////////////////////////////////////////////////////////
+		// Public Methods
+        public string GetName() { return "cssdecode"; }
+        public string GetShortDescription() { return "CSS Decode"; }
+        public string GetDescription() { return "CSS decodes css-encoded characters."; }
+        public ICreated Create() { return new CSSDecode(this); }
+		public bool HasCreated(ICreated o) { return (o is CSSDecode); }
+		public bool CanCreate() { return true; }
+	};
+
+	/// <summary>
+	/// Escapes each character that matches a configurable regular expression as a CSS escape and
+	/// passes the others through unchanged. Data is recomputed from the source on every read.
+	/// </summary>
+	internal class CSSEncode : IInput, IOutput, IConfigurable, ICreated, IDependant, IInvertible, IPipeTranslate
+	{
+		IInput mSource;
+		string mMatcherString;
+		EventHandler mEventHandler;
+		IPipeFactory mFactory;
+
+		/////////////////////////////////////////////////////////////////////////
+		// Constructor/deconstructor
+        public CSSEncode(IPipeFactory factory)
+		{
+            mMatcherString = GetDefaultValue("encode");
+			mEventHandler = new EventHandler(SourceChanged);
+			mFactory = factory;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// Public Methods
+		public IPipeFactory GetFactory() { return mFactory; }
+		public bool HasSource(IInput input) 
+		{ 
+			IDependant d = input as IDependant;
+			return (HasDirectSource(input) || (d != null && d.HasSource(input)));
+		}
+		public bool HasDirectSource(IInput input) { return (mSource == input); }
+		public IInput Source 
+		{
+			get { return mSource; }
+			// The old source is unhooked first so that, once replaced, it can no longer raise this
+			// pipe's InputChanged.
+			set 
+			{ 
+				// Remove event handler if it exists.
+				if (mSource != null)
+				{
+					mSource.InputChanged -= mEventHandler;
+				}
+
+				mSource = value;
+
+				// Add event handler if it exists.
+				if (mSource != null)
+				{
+					mSource.InputChanged += mEventHandler;
+				}
+
+				// Call event manually since we just changed it.
+				SourceChanged(this, null);
+			} 
+		}
+		public long Drain() { throw new Exception("Drain not supported in CSSEncode class."); }
+		public byte[] Data { get { return Translate(mSource.Data); } }
+		public event EventHandler InputChanged;
+
+		/////////////////////////////////////////////////////////////////////////
+		// Configurable Implementation
+		public void SetValue(string name, string val)
+		{
+			switch (name)
+			{
+                case "encode":
+					mMatcherString = val;
+					// A new pattern changes the output, so dependents are told, just as when the
+					// source changes.
+					SourceChanged(this, null);
+					break;
+				default: throw new Exception("CSSEncode: Invalid name \"" + name + "\".");
+			}
+		}
+		public string GetValue(string name)
+		{
+			switch (name)
+			{
+                case "encode": return mMatcherString;
+				default: throw new Exception("CSSEncode: Invalid name \"" + name + "\".");
+			}
+		}
+		public string GetDescription(string name)
+		{
+			switch (name)
+			{
+                case "encode": return "A regular expression that is applied on a character by character basis.  Those characters which match the regular expression are encoded.";
+				default: throw new Exception("CSSEncode: Invalid name \"" + name + "\".");
+			}
+		}
+		public string GetDefaultValue(string name)
+		{
+			switch (name)
+			{
+                // Leaves letters, digits, space, tab, CR, LF and ' ( ) + , - . / : ? as they are,
+                // and escapes every other character.
+                case "encode": return "[^a-zA-Z0-9 \\t\\n\\r\\'\\(\\)\\+\\,\\-\\.\\/\\:\\?]";
+				default: throw new Exception("CSSEncode: Invalid name \"" + name + "\".");
+			}
+		}
+		public IList GetAvailableValues()
+		{
+			ArrayList arr = new ArrayList();
+            arr.Add("encode");
+			return arr;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// IInvertible Implementation
+		public IInvertible Invert()
+		{
+			// The decoder reads the same source and takes this pattern as its "decode" value.
+			CSSDecode output = (CSSDecode)(new CSSDecodeFactory().Create());
+			output.Source = Source;
+			output.SetValue("decode", GetValue("encode"));
+			return output;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// IPipeTranslate Implementation
+		public int TranslateInputByteIndexToOutputByteIndex(int inputByteIndex, bool roundUp)
+		{
+			byte[] data = mSource.Data;
+			if (roundUp) inputByteIndex++;
+
+			if (inputByteIndex > data.Length)
+				inputByteIndex = data.Length;
+
+			// The output position is the encoded length of the first inputByteIndex characters.
+			// With the default pattern, "a$" encodes to "a\000024", so index 2 maps to 8.
+			return Translate(data, 0, inputByteIndex).Length;
+		}
+
+		public int TranslateOutputByteIndexToInputByteIndex(int outputByteIndex, bool roundUp)
+		{
+			byte[] data = mSource.Data;
+			int dataLength = Data.Length;
+
+			if (outputByteIndex + 3 < dataLength)
+				dataLength = outputByteIndex + 3;
+
+			if (outputByteIndex > dataLength)
+				outputByteIndex = dataLength;
+
+			// 1 is the smallest window size (a character URL encodes to 3 characters)
+			// dataLength is the largest window size
+			for (int inputByteSize = (outputByteIndex/3) + 1; inputByteSize < dataLength; ++inputByteSize)
+			{
+				// Each pass re-encodes a longer prefix from the start. The first prefix whose
+				// encoding reaches past outputByteIndex is the one that holds that output byte.
+				byte[] result = Translate(data, 0, inputByteSize);
+				if (result.Length > outputByteIndex)
+					return inputByteSize - (roundUp ? 0 : 1);
+			}
+
+			return dataLength - (roundUp ? 0 : 1);
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// Private Methods
+		private byte[] Translate(byte[] data)
+		{
+			return Translate(data, 0, data.Length);
+		}
+		private byte[] Translate(byte[] byteData, int startIdx, int endIdx)
+		{
+			// The whole buffer is decoded even when only a prefix is wanted. After that, startIdx
+			// and endIdx count characters of the decoded string.
+			string data = System.Text.Encoding.UTF8.GetString(byteData);
+			string outputStr = "";
+			// The regex is built on each call, so a changed pattern takes effect on the next read.
+			Regex matcher = new Regex(mMatcherString);
+			for (int i = startIdx; i < endIdx && i < data.Length; i++)
+			{
+                // Matching a one-character string tests each character on its own, so the pattern
+                // has to describe a single character.
+                if (matcher.IsMatch("" + data[i]))
+                    outputStr += CSSEncodeCharacter(data[i]);
+                else
+                    outputStr += data[i];
+			}
+
+			return System.Text.Encoding.UTF8.GetBytes(outputStr);
+		}
+		private string CSSEncodeCharacter(char chr)
+		{
+            if (chr < 0 || chr > 0xFFFF)
+                throw new Exception("CSSEncode.CSSEncodeCharacter: chr must be in the range [0x0, 0xFFFFFF]");
+
+            // Always six hex digits, since a full-length CSS escape ends by itself and a following
+            // hex-looking character is not absorbed into it. For example, 'é' (0xE9) gives
+            // "\0000E9".
+            return "\\" + IntToString((int)chr, 6);
+		}
+        private string IntToString(int val, int max)
+        {
+            string output = "";
+            if (val < 0 || val > 0xFFFFFF)
+                throw new Exception("CSSEncode.CSSEncodeCharacter: chr must be in the range [0x0, 0xFFFFFF]");
+            
+            // Pads with leading zeros up to max digits. With max 6, 0x2F becomes "00002F".
+            while (output.Length < max)
+            {
+                output = IntToHexChar(val%16) + output;
+                val /= 16;
+            }
+            return output == "" ? "\\000000" : output;
+        }
+        private char IntToHexChar(int val)
+        {
+            // 48 is '0' and 65 is 'A', so 11 yields 'B' and hex digits come out upper case.
+            if (val >= 0 && val <= 9)
+                return (char)(val + 48);
+            else if (val >= 10 && val <= 15)
+                return (char)(val - 10 + 65);
+            else
+                throw new Exception("CSSEncode.IntToHexChar: val must be in [0x00, 0x10)");
+        }
+		/// <summary>
+		/// Re-raises the event with this pipe as sender, so the change reaches the next stage down
+		/// the chain.
+		/// </summary>
+		private void SourceChanged(object o, EventArgs e) { if (InputChanged != null) InputChanged(this, e); }
+	};
+
+	[Serializable]
+	public class CSSEncodeFactory : IPipeFactory
+	{
+		/////////////////////////////////////////////////////////////////////////
+		// Public Methods
+        public string GetName() { return "cssencode"; }
+        public string GetShortDescription() { return "CSS Encode"; }
+        public string GetDescription() { return "CSS encodes specified input characters."; }
+        public ICreated Create() { return new CSSEncode(this); }
+        public bool HasCreated(ICreated o) { return (o is CSSEncode); }
+		public bool CanCreate() { return true; }
+	};
+}
