@@ -80,7 +80,7 @@ namespace EncodeOMatic
 			mListView.Columns.Add("English Name", -2, HorizontalAlignment.Left);
 			mListView.Columns.Add("Native Name", -2, HorizontalAlignment.Left);
 
-			CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures);
+			CultureInfo[] cultures = CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures);
 			for (int i = 0; i < cultures.Length; i++)
 			{
 				CultureInfo ci = cultures[i];

@@ -79,7 +79,7 @@ namespace EncodeOMatic {
 
         public static void CheckNLS() {
             switch (NationalLanguageSupportUtilities.AreFunctionsAvailable()) {
-                case FunctionAvailability.FunctionsUnavailable:
+                case FunctionAvailability.MissingDLL:
                     MessageBox.Show(
                         "The International Domain Name APIs are not available on your system.\n" +
                         "Please download \"" +
@@ -310,7 +310,7 @@ namespace EncodeOMatic {
 
             // The locale menu items appear only when the NLS functions report fully available.
             // Their handlers call those functions directly.
-            if(FunctionAvailability.AvailableFunctions ==
+            if(FunctionAvailability.Available ==
                NationalLanguageSupportUtilities.AreFunctionsAvailable()) {
                 toolsMenuItem = new MenuItem();
                 toolsMenuItem.Text = "List System &Locales...";
@@ -325,7 +325,7 @@ namespace EncodeOMatic {
                 new EventHandler(ListPossibleCodePagesMenuItemPressed);
             toolsMenu.MenuItems.Add(toolsMenuItem);
 
-            if(FunctionAvailability.AvailableFunctions ==
+            if(FunctionAvailability.Available ==
                NationalLanguageSupportUtilities.AreFunctionsAvailable()) {
                 toolsMenuItem = new MenuItem();
                 toolsMenuItem.Text = "List Output's &Locales and Scripts...";
@@ -503,7 +503,7 @@ namespace EncodeOMatic {
             IList localesCausingFailure = new ArrayList();
             foreach (CultureInfo culture
                 in
-                    CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures)) {
+                    CultureInfo.GetCultures(CultureTypes.InstalledWin32Cultures | CultureTypes.SpecificCultures)) {
                 IList scripts = null;
                 try {
                     scripts =

@@ -255,3 +255,17 @@ namespace EncodeOMatic
 		public bool CanCreate() { return true; }
 	};
 }
+
+namespace EncodeOMatic
+{
+    // SKELETON: placeholder so the build compiles; replaced by the real class.
+    class CSSDecode : NoChange, IConfigurable
+    {
+        public CSSDecode(IPipeFactory factory) : base(factory) { }
+        public void SetValue(string name, string val) { }
+        public string GetValue(string name) { return ""; }
+        public string GetDescription(string name) { return ""; }
+        public string GetDefaultValue(string name) { return ""; }
+        public System.Collections.IList GetAvailableValues() { return new System.Collections.ArrayList(); }
+    }
+}

@@ -130,7 +130,7 @@ namespace EncodeOMatic
                 // The whole source is read as UTF-8, converted, and written back as UTF-8 on every
                 // read. Both flags set give UseStd3AsciiRules | AllowUnassigned; neither set gives
                 // None.
-                return Encoding.UTF8.GetBytes(NationalLanguageSupportUtilities.IdnToUnicode(Encoding.UTF8.GetString(mSource.Data), (mUseStd3ASCIIRules ? IdnOptions.UseStd3AsciiRules : IdnOptions.None) | (mAllowUnassigned ? IdnOptions.AllowUnassigned : IdnOptions.None)));
+                return Encoding.UTF8.GetBytes(NationalLanguageSupportUtilities.IdnToUnicode(Encoding.UTF8.GetString(mSource.Data), (mUseStd3ASCIIRules ? IdnOptions.IdnUseStd3AsciiRules : IdnOptions.None) | (mAllowUnassigned ? IdnOptions.IdnAllowUnassigned : IdnOptions.None)));
             }
         }
 

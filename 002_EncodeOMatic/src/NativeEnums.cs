@@ -8,6 +8,8 @@ namespace EncodeOMatic
   /// </summary>
   public enum IdnOptions
     {
+    /// <summary>No options.</summary>
+    None = 0x0,
     /// <summary>Allow unassigned code points.</summary>
     IdnAllowUnassigned = 0x1,
     /// <summary>Uses STD3 ASCII rules, restricting the allowed characters to 
