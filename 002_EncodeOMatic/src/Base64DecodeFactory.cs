@@ -1,15 +1,70 @@
-// SKELETON: placeholder so the build compiles; replaced by the real class.
 using System;
+
 namespace EncodeOMatic
 {
+    /// <summary>
+    /// A factory to create instances of the Base64Decode class.
+    /// </summary>
     [Serializable]
     public class Base64DecodeFactory : IPipeFactory
-    {
-        public string GetName() { return "base64decode"; }
-        public string GetShortDescription() { return "Base64Decode"; }
-        public string GetDescription() { return "Base64Decode"; }
-        public ICreated Create() { return new Base64Decode(this); }
-        public bool HasCreated(ICreated o) { return o is Base64Decode; }
-        public bool CanCreate() { return true; }
+    {            
+        /// <summary>
+        /// Gets the name of this factory.
+        /// </summary>
+        /// <returns>The name of this factory.</returns>
+        public string GetName()
+        {
+            // Lowercase identifier of this stage, kept apart from the display text returned by
+            // GetShortDescription.
+            return "base64decode";
+        }
+        
+        /// <summary>
+        /// Gets a short description of this factory.
+        /// </summary>
+        /// <returns>A short description of this factory.</returns>
+        public string GetShortDescription()
+        {
+            return "Base64 Decode";
+        }
+        
+        /// <summary>
+        /// Gets a longer description of this factory.
+        /// </summary>
+        /// <returns>A longer description of this factory.</returns>
+        public string GetDescription()
+        {
+            return "Decodes Base64 text to the bytes it encodes.";
+        }
+        
+        /// <summary>
+        /// Creates and returns an instance of the Base64Decode class.
+        /// </summary>
+        public ICreated Create()
+        {
+            // The instance keeps this factory, and its GetFactory returns it.
+            return new Base64Decode(this);
+        }
+        
+        /// <summary>
+        /// Determines if a class was created by this factory.
+        /// </summary>
+        /// <param name="o">The class to check.</param>
+        /// <returns>True if this class was created by this factory, false otherwise.</returns>
+        public bool HasCreated(ICreated o)
+        {
+            // Matches by type, so a Base64Decode made through Base64Encode.Invert also counts.
+            return o is Base64Decode;
+        }
+        
+        /// <summary>
+        /// Determines if this factory can create a class.
+        /// </summary>
+        /// <returns>True if this factory can create a class.</returns>
+        public bool CanCreate()
+        {
+            // Always creatable; no platform check is made, unlike the IDN factories.
+            return true;
+        }
     }
 }

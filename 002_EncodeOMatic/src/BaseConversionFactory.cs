@@ -1,15 +1,70 @@
-// SKELETON: placeholder so the build compiles; replaced by the real class.
 using System;
+
 namespace EncodeOMatic
 {
+    /// <summary>
+    /// A factory to create instances of the BaseConversion class.
+    /// </summary>
     [Serializable]
     public class BaseConversionFactory : IPipeFactory
-    {
-        public string GetName() { return "baseconversion"; }
-        public string GetShortDescription() { return "BaseConversion"; }
-        public string GetDescription() { return "BaseConversion"; }
-        public ICreated Create() { return new BaseConversion(this); }
-        public bool HasCreated(ICreated o) { return o is BaseConversion; }
-        public bool CanCreate() { return true; }
+    {            
+        /// <summary>
+        /// Gets the name of this factory.
+        /// </summary>
+        /// <returns>The name of this factory.</returns>
+        public string GetName()
+        {
+            // Lowercase identifier of this stage, kept apart from the display text returned by
+            // GetShortDescription.
+            return "baseconversion";
+        }
+        
+        /// <summary>
+        /// Gets a short description of this factory.
+        /// </summary>
+        /// <returns>A short description of this factory.</returns>
+        public string GetShortDescription()
+        {
+            return "Base Conversion";
+        }
+        
+        /// <summary>
+        /// Gets a longer description of this factory.
+        /// </summary>
+        /// <returns>A longer description of this factory.</returns>
+        public string GetDescription()
+        {
+            return "Rewrites each number written in the digits of one base in the digits of another.";
+        }
+        
+        /// <summary>
+        /// Creates and returns an instance of the BaseConversion class.
+        /// </summary>
+        public ICreated Create()
+        {
+            // The instance keeps this factory, and its GetFactory returns it.
+            return new BaseConversion(this);
+        }
+        
+        /// <summary>
+        /// Determines if a class was created by this factory.
+        /// </summary>
+        /// <param name="o">The class to check.</param>
+        /// <returns>True if this class was created by this factory, false otherwise.</returns>
+        public bool HasCreated(ICreated o)
+        {
+            // Matches by type, so the BaseConversion made by Invert also counts.
+            return o is BaseConversion;
+        }
+        
+        /// <summary>
+        /// Determines if this factory can create a class.
+        /// </summary>
+        /// <returns>True if this factory can create a class.</returns>
+        public bool CanCreate()
+        {
+            // Always creatable; no platform check is made, unlike the IDN factories.
+            return true;
+        }
     }
 }
