@@ -258,14 +258,249 @@ namespace EncodeOMatic
 
 namespace EncodeOMatic
 {
-    // SKELETON: placeholder so the build compiles; replaced by the real class.
-    class CSSDecode : NoChange, IConfigurable
-    {
-        public CSSDecode(IPipeFactory factory) : base(factory) { }
-        public void SetValue(string name, string val) { }
-        public string GetValue(string name) { return ""; }
-        public string GetDescription(string name) { return ""; }
-        public string GetDefaultValue(string name) { return ""; }
-        public System.Collections.IList GetAvailableValues() { return new System.Collections.ArrayList(); }
-    }
+	/// <summary>
+	/// Turns each CSS escape (a backslash, one to six hex digits and, after fewer than six, one
+	/// following whitespace character, if any) back into its character where that character
+	/// matches a configurable regular expression. All other text passes through unchanged. Data is recomputed from the
+	/// source on every read.
+	/// </summary>
+	internal class CSSDecode : IInput, IOutput, IConfigurable, ICreated, IDependant, IInvertible, IPipeTranslate
+	{
+		IInput mSource;
+		string mMatcherString;
+		EventHandler mEventHandler;
+		IPipeFactory mFactory;
+
+		/////////////////////////////////////////////////////////////////////////
+		// Constructor/deconstructor
+        public CSSDecode(IPipeFactory factory)
+		{
+            mMatcherString = GetDefaultValue("decode");
+			mEventHandler = new EventHandler(SourceChanged);
+			mFactory = factory;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// Public Methods
+		public IPipeFactory GetFactory() { return mFactory; }
+		public bool HasSource(IInput input) 
+		{ 
+			IDependant d = input as IDependant;
+			return (HasDirectSource(input) || (d != null && d.HasSource(input)));
+		}
+		public bool HasDirectSource(IInput input) { return (mSource == input); }
+		public IInput Source 
+		{
+			get { return mSource; }
+			// The old source is unhooked first so that, once replaced, it can no longer raise this
+			// pipe's InputChanged.
+			set 
+			{ 
+				// Remove event handler if it exists.
+				if (mSource != null)
+				{
+					mSource.InputChanged -= mEventHandler;
+				}
+
+				mSource = value;
+
+				// Add event handler if it exists.
+				if (mSource != null)
+				{
+					mSource.InputChanged += mEventHandler;
+				}
+
+				// Call event manually since we just changed it.
+				SourceChanged(this, null);
+			} 
+		}
+		public long Drain() { throw new Exception("Drain not supported in CSSDecode class."); }
+		public byte[] Data { get { return Translate(mSource.Data); } }
+		public event EventHandler InputChanged;
+
+		/////////////////////////////////////////////////////////////////////////
+		// Configurable Implementation
+		public void SetValue(string name, string val)
+		{
+			switch (name)
+			{
+                case "decode":
+					mMatcherString = val;
+					// A new pattern changes the output, so dependents are told, just as when the
+					// source changes.
+					SourceChanged(this, null);
+					break;
+				default: throw new Exception("CSSDecode: Invalid name \"" + name + "\".");
+			}
+		}
+		public string GetValue(string name)
+		{
+			switch (name)
+			{
+                case "decode": return mMatcherString;
+				default: throw new Exception("CSSDecode: Invalid name \"" + name + "\".");
+			}
+		}
+		public string GetDescription(string name)
+		{
+			switch (name)
+			{
+                case "decode": return "A regular expression that is applied on a character by character basis.  Those characters which match the regular expression are decoded.";
+				default: throw new Exception("CSSDecode: Invalid name \"" + name + "\".");
+			}
+		}
+		public string GetDefaultValue(string name)
+		{
+			switch (name)
+			{
+                // Matches every character, so every escape is decoded.
+                case "decode": return ".*";
+				default: throw new Exception("CSSDecode: Invalid name \"" + name + "\".");
+			}
+		}
+		public IList GetAvailableValues()
+		{
+			ArrayList arr = new ArrayList();
+            arr.Add("decode");
+			return arr;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// IInvertible Implementation
+		public IInvertible Invert()
+		{
+			// The encoder reads the same source and takes this pattern as its "encode" value.
+			CSSEncode output = (CSSEncode)(new CSSEncodeFactory().Create());
+			output.Source = Source;
+			output.SetValue("encode", GetValue("decode"));
+			return output;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// IPipeTranslate Implementation
+		public int TranslateInputByteIndexToOutputByteIndex(int inputByteIndex, bool roundUp)
+		{
+			byte[] data = mSource.Data;
+			if (inputByteIndex > data.Length)
+				inputByteIndex = data.Length;
+
+			// Decoded length does not grow with every byte of the prefix: "a\", "a\0" and
+			// "a\000024" all decode to 2 bytes, hence the scans below.
+			int result = Translate(data, inputByteIndex).Length;
+			int current = result;
+			if (roundUp)
+			{
+				// The decoded length of the first longer prefix whose output exceeds result.
+				for (int i = inputByteIndex; i < data.Length; i++)
+				{
+					current = Translate(data, i).Length;
+					if (current > result) return current;
+				}
+			}
+			else
+			{
+				// Walks back from the index while the decoded length stays at least result.
+				int previous = current;
+				for (int i = inputByteIndex; i > 0; i--)
+				{
+					current = Translate(data, i).Length;
+					if (current < result) return previous;
+					previous = current;
+				}
+			}
+			return current;
+		}
+
+		public int TranslateOutputByteIndexToInputByteIndex(int outputByteIndex, bool roundUp)
+		{
+			byte[] data = mSource.Data;
+			if (!roundUp)
+			{
+				// The shortest prefix whose decoded length reaches the target.
+				for (int i = 0; i < data.Length; i++)
+				{
+					if (Translate(data, i).Length >= outputByteIndex) return i;
+				}
+			}
+			else
+			{
+				// The longest prefix whose decoded length is at most the target, plus one.
+				for (int i = data.Length; i > 0; i--)
+				{
+					if (Translate(data, i).Length <= outputByteIndex) return i + 1;
+				}
+			}
+			return data.Length;
+		}
+
+		/////////////////////////////////////////////////////////////////////////
+		// Private Methods
+		private byte[] Translate(byte[] data)
+		{
+			return Translate(data, data.Length);
+		}
+		private byte[] Translate(byte[] byteData, int length)
+		{
+			// Decodes the first length bytes; the translations pass prefixes of the source.
+			string data = System.Text.Encoding.UTF8.GetString(byteData, 0, length);
+			string outputStr = "";
+			// The regex is built on each call, so a changed pattern takes effect on the next read.
+			Regex matcher = new Regex(mMatcherString);
+			int i = 0;
+			while (i < data.Length)
+			{
+				int digits = 0;
+				int val = 0;
+				while (data[i] == '\\' && digits < 6 && i + 1 + digits < data.Length && HexCharToInt(data[i + 1 + digits]) != -1)
+				{
+					val = val * 16 + HexCharToInt(data[i + 1 + digits]);
+					digits++;
+				}
+
+				// A value beyond the last code point stands for no character and stays as text.
+				if (digits == 0 || val > 0x10FFFF)
+				{
+					outputStr += data[i];
+					i++;
+					continue;
+				}
+
+				// One whitespace character after a short escape belongs to it, so "\41 B" gives
+				// "AB". A six-digit escape ends by itself, as CSSEncode writes it, so the space
+				// in "\0000E9 B" stays.
+				int escapeLength = 1 + digits;
+				if (digits < 6 && i + escapeLength < data.Length && " \t\n\r\f".IndexOf(data[i + escapeLength]) != -1)
+					escapeLength++;
+
+				// Values up to 0xFFFF give one UTF-16 unit, so the surrogate halves that CSSEncode
+				// escapes one at a time join up again.
+				string chr = (val <= 0xFFFF) ? "" + (char)val : Char.ConvertFromUtf32(val);
+				// Matching the decoded character alone; an escape left undecoded is copied whole.
+				if (matcher.IsMatch(chr))
+					outputStr += chr;
+				else
+					outputStr += data.Substring(i, escapeLength);
+				i += escapeLength;
+			}
+
+			return System.Text.Encoding.UTF8.GetBytes(outputStr);
+		}
+        private int HexCharToInt(char chr)
+        {
+            // Accepts both letter cases; -1 marks a character that is not a hex digit.
+            if (chr >= '0' && chr <= '9')
+                return chr - '0';
+            else if (chr >= 'a' && chr <= 'f')
+                return chr - 'a' + 10;
+            else if (chr >= 'A' && chr <= 'F')
+                return chr - 'A' + 10;
+            else
+                return -1;
+        }
+		/// <summary>
+		/// Re-raises the event with this pipe as sender, so the change reaches the next stage down
+		/// the chain.
+		/// </summary>
+		private void SourceChanged(object o, EventArgs e) { if (InputChanged != null) InputChanged(this, e); }
+	};
 }

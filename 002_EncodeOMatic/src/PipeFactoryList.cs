@@ -102,6 +102,8 @@ namespace EncodeOMatic
 		          new WWWFormURLDecodeFactory(),
 		          new Base64EncodeFactory(),
 		          new Base64DecodeFactory(),
+		          new QuotedPrintableEncodeFactory(),
+		          new QuotedPrintableDecodeFactory(),
 		          new BaseConversionFactory(),
 		          new ROTFactory(),
 		          new CSSEncodeFactory(),
