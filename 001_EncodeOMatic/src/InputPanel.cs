@@ -242,6 +242,10 @@ namespace EncodeOMatic
 		{
 			SetText(System.Text.Encoding.UTF8.GetString(bytes));
 			SetHexViewData(bytes, null);
+			if (null != InputChanged)
+			{
+				InputChanged(this, EventArgs.Empty);
+			}
 		}
 
 		public event EventHandler InputChanged;
