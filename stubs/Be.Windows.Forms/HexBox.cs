@@ -27,6 +27,8 @@ namespace Be.Windows.Forms
 		/// again when it is shown.
 		/// </summary>
 		bool mLayoutPending = false;
+		int mRightGap = 0;
+		int mBottomGap = 0;
 
 		public HexBox()
 		{
@@ -95,9 +97,33 @@ namespace Be.Windows.Forms
 			set { mView.ScrollBars = (value ? ScrollBars.Vertical : ScrollBars.None); }
 		}
 
+		protected override void OnParentChanged(EventArgs e)
+		{
+			base.OnParentChanged(e);
+			if (null != Parent)
+			{
+				mRightGap = Parent.ClientSize.Width - Right;
+				mBottomGap = Parent.ClientSize.Height - Bottom;
+			}
+		}
+
 		protected override void OnVisibleChanged(EventArgs e)
 		{
 			base.OnVisibleChanged(e);
+			// Mono leaves hidden controls out of anchoring, so the gaps to the parent's right and
+			// bottom edges, as they were when the control was added, are applied again once it is
+			// shown.
+			if (Visible && null != Parent)
+			{
+				if (0 != (Anchor & AnchorStyles.Right))
+				{
+					Width = Parent.ClientSize.Width - mRightGap - Left;
+				}
+				if (0 != (Anchor & AnchorStyles.Bottom))
+				{
+					Height = Parent.ClientSize.Height - mBottomGap - Top;
+				}
+			}
 			if (Visible && mLayoutPending)
 			{
 				LayOut();
