@@ -68,6 +68,7 @@ namespace EncodeOMatic {
         /// file shorter than before.
         /// </summary>
         public static void SaveSettings() {
+            Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData));
             Stream streamOutput =
                 new FileStream(Environment.GetFolderPath(
                                Environment.SpecialFolder.LocalApplicationData) + "/" +

@@ -72,5 +72,32 @@ namespace EncodeOMatic.Tests
 
             Assert.Contains("ConfigurableSyntaxException", output);
         }
+
+        [Fact]
+        public void WindowStartWritesTheSettingsAndRestoresTheLastSession()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            string oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", dir);
+            try
+            {
+                Window.Initialize();
+                Assert.True(File.Exists(Path.Combine(dir, "encodeomaticdotnet.configuration")));
+
+                Favorites.GetList().RemoveFavorite("Last Session");
+                Favorites.GetList().AddFavorite("Last Session", "[ hexencode ]");
+                Window.SaveSettings();
+                Favorites.GetList().LoadDefaults();
+                Window.Initialize();
+                using (Window window = new Window())
+                    Assert.Equal("[ hexencode ]", window.ToCommandLine());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", oldDataHome);
+                PipeFactoryList.GetList().RemovePipeFactory(PipeFactoryList.GetList().GetFactory("favorite"));
+                Directory.Delete(dir, true);
+            }
+        }
     }
 }
