@@ -64,7 +64,7 @@ namespace EncodeOMatic
 		}
 
 		/// <summary>
-		/// Writes the number of favorites, then each name and chain.
+		/// Writes the number of favorites, then each name and chain, then the pipe factory list.
 		/// </summary>
 		public void Save(Stream stream)
 		{
@@ -76,11 +76,12 @@ namespace EncodeOMatic
 				writer.Write(favorite.Data);
 			}
 			writer.Flush();
+			PipeFactoryList.GetList().Save(stream);
 		}
 
 		/// <summary>
-		/// Reads what Save wrote. Throws if the stream ends early or goes on past the last
-		/// favorite; the list is replaced only after the whole stream was read.
+		/// Reads what Save wrote. Throws if the stream ends early or goes on past the pipe factory
+		/// list; the favorites are replaced only after the whole stream was read.
 		/// </summary>
 		public void Load(Stream stream)
 		{
@@ -92,9 +93,10 @@ namespace EncodeOMatic
 				string name = reader.ReadString();
 				list.Add(new Favorite(name, reader.ReadString()));
 			}
+			PipeFactoryList.GetList().Load(stream);
 			if (-1 != stream.ReadByte())
 			{
-				throw new Exception("Favorites: Unexpected data after the last favorite.");
+				throw new Exception("Favorites: Unexpected data after the pipe factory list.");
 			}
 			mList = list;
 		}

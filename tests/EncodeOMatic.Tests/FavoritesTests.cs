@@ -85,12 +85,13 @@ namespace EncodeOMatic.Tests
                 Assert.True(File.Exists(Path.Combine(dir, "encodeomaticdotnet.configuration")));
 
                 Favorites.GetList().RemoveFavorite("Last Session");
-                Favorites.GetList().AddFavorite("Last Session", "[ hexencode ]");
+                Favorites.GetList().AddFavorite("Last Session", "[ favorite ]");
                 Window.SaveSettings();
                 Favorites.GetList().LoadDefaults();
+                PipeFactoryList.GetList().RemovePipeFactory(PipeFactoryList.GetList().GetFactory("favorite"));
                 Window.Initialize();
                 using (Window window = new Window())
-                    Assert.Equal("[ hexencode ]", window.ToCommandLine());
+                    Assert.Equal("[ favorite ]", window.ToCommandLine());
             }
             finally
             {
