@@ -66,7 +66,9 @@ namespace EncodeOMatic
 
 	/// <summary>
 	/// A ContainerPipe whose chain is the one saved under a favorite's name. The chain is read
-	/// when the name is set, so later changes to the favorite do not reach this pipe.
+	/// when the name is set, so later changes to the favorite do not reach this pipe. A favorite
+	/// met again while its own chain is being read keeps an empty chain, so reading ends and its
+	/// input passes through; its name is still kept, so the chain is written back as it was.
 	/// </summary>
 	public class FavoritePipe : ContainerPipe
 	{
@@ -79,6 +81,11 @@ namespace EncodeOMatic
 		/// No favorite at first, so the chain is empty and the input passes through.
 		/// </summary>
 		private string mName = "";
+
+		/// <summary>
+		/// The names of the favorites whose chains are being read.
+		/// </summary>
+		private static ArrayList sReading = new ArrayList();
 
 		/// <summary>
 		/// Constructor
@@ -105,7 +112,22 @@ namespace EncodeOMatic
 					{
 						throw new ConfigurableSyntaxException(name, val, "There is no favorite named \"" + val + "\".");
 					}
-					base.SetValue(ContainerPipe.sDescription, favorite.Data);
+					if (sReading.Contains(val))
+					{
+						SetPipes(new ArrayList());
+					}
+					else
+					{
+						sReading.Add(val);
+						try
+						{
+							base.SetValue(ContainerPipe.sDescription, favorite.Data);
+						}
+						finally
+						{
+							sReading.Remove(val);
+						}
+					}
 					mName = val;
 					break;
 				default:

@@ -66,6 +66,16 @@ namespace EncodeOMatic.Tests
         }
 
         [Fact]
+        public void FavoriteNamingItselfReadsItAsAnEmptyChain()
+        {
+            Favorites.GetList().AddFavorite("loop", "[ favorite { name = loop } hexencode ]");
+
+            string output = RunWithFavoriteFactory("setpipe", "[ favorite { name = loop } ]", "setinput", "AB");
+
+            Assert.Contains("41 42", output);
+        }
+
+        [Fact]
         public void UnknownFavoriteNameIsASyntaxError()
         {
             string output = RunWithFavoriteFactory("setpipe", "[ favorite { name = nothere } ]");
