@@ -43,7 +43,7 @@ namespace EncodeOMatic
 		public IPipeFactory GetFactory() { return mFactory; }
 		public bool HasSource(IInput input) 
 		{ 
-			IDependant d = input as IDependant;
+			IDependant d = mSource as IDependant;
 			return (HasDirectSource(input) || (d != null && d.HasSource(input)));
 		}
 		public bool HasDirectSource(IInput input) { return (mSource == input); }
@@ -285,7 +285,7 @@ namespace EncodeOMatic
 		public IPipeFactory GetFactory() { return mFactory; }
 		public bool HasSource(IInput input) 
 		{ 
-			IDependant d = input as IDependant;
+			IDependant d = mSource as IDependant;
 			return (HasDirectSource(input) || (d != null && d.HasSource(input)));
 		}
 		public bool HasDirectSource(IInput input) { return (mSource == input); }

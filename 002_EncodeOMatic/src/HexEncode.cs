@@ -38,7 +38,7 @@ namespace EncodeOMatic
         /// <param name="input">The other class to check for dependancy.</param>
         public bool HasSource(IInput input)
         {
-            IDependant idInput = input as IDependant;
+            IDependant idInput = mSource as IDependant;
             return HasDirectSource(input) || (idInput != null && idInput.HasSource(input));
         }
         

@@ -30,7 +30,7 @@ namespace EncodeOMatic {
   }
   public bool HasSource(IInput input) {
    return HasDirectSource(input) ||
-    input is IDependant && ((IDependant)input).HasSource(input);
+    mSource is IDependant && ((IDependant)mSource).HasSource(input);
   }
   public bool HasDirectSource(IInput input) {
    return mSource == input;
