@@ -106,8 +106,9 @@ namespace EncodeOMatic
         /// <param name="roundUp">Determines how indices which translate to non whole numbers should round.</param>
         public int TranslateInputByteIndexToOutputByteIndex(int inputByteIndex, bool roundUp)
         {
-            // Counts three characters per byte. Byte index 2 maps to 6, or 9 with roundUp.
-            return (inputByteIndex * 3) + (roundUp ? 3 : 0);
+            // Counts three characters per byte, and one more for the CR LF after every eighth byte.
+            // Byte index 2 maps to 6, or 9 with roundUp; byte index 8 maps to 25.
+            return (inputByteIndex * 3) + (roundUp ? 3 : 0) + (inputByteIndex + (roundUp ? 1 : 0)) / 8;
         }
 
         /// <summary>
@@ -117,7 +118,9 @@ namespace EncodeOMatic
         /// <param name="roundUp">Determines how indices which translate to non whole numbers should round.</param>
         public int TranslateOutputByteIndexToInputByteIndex(int outputByteIndex, bool roundUp)
         {
-            // Character index 7 maps to byte 2, or (7 + 3) / 3 = 3 with roundUp.
+            // Each line of eight bytes holds 25 characters, its CR LF counted as one character more
+            // than a space. Character index 7 maps to byte 2, or (7 + 3) / 3 = 3 with roundUp.
+            outputByteIndex -= (outputByteIndex + 1) / 25;
             return (outputByteIndex + (roundUp ? 3 : 0)) / 3;
         }
 

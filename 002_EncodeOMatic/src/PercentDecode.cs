@@ -306,7 +306,7 @@ namespace EncodeOMatic
             // An empty or reversed range returns an empty array without building the Regex.
             if ( endIdx > startIdx )
             {
-                string str = StreamPipe.ConvertToUtf8(input, startIdx, endIdx - startIdx);
+                string str = Encoding.GetEncoding("iso-8859-1").GetString(input, startIdx, endIdx - startIdx);
                 string result = "";
                 int i = 0;
                 // Built anew on every call, including once for each prefix decoded by the index
@@ -323,9 +323,8 @@ namespace EncodeOMatic
                             // pattern that matches the empty string matches every character.
                             if ( matcher.IsMatch("" + StringToChar(str, i)) )
                             {
-                                // The value 0 to 255 becomes one UTF-16 character and is then
-                                // re-encoded as UTF-8. "%E9" therefore yields U+00E9, the two
-                                // bytes C3 A9, not the single byte E9.
+                                // The value 0 to 255 becomes one character, written back as that
+                                // one byte: "%E9" yields the single byte E9.
                                 result += StringToChar(str, i);
                                 i += "%XX".Length;
                             }
@@ -354,9 +353,9 @@ namespace EncodeOMatic
                         i++;
                     }
                 }
-                // The output is the UTF-8 bytes of the rebuilt string, so its length can differ
-                // from the character count.
-                return Encoding.UTF8.GetBytes(result);
+                // Each character of the rebuilt string is one byte, read and written as
+                // ISO-8859-1, so bytes that are not escapes pass through unchanged.
+                return Encoding.GetEncoding("iso-8859-1").GetBytes(result);
             }
             else
                 return new byte[0];

@@ -235,9 +235,9 @@ namespace EncodeOMatic
 					str += (char) data[i];
 			}
 
-			// Unencoded bytes 0x80-0xFF were widened to chars U+0080-U+00FF and become two UTF-8
-			// bytes each.
-			return Encoding.UTF8.GetBytes(str);
+			// Each char stands for one byte, so ISO-8859-1 gives unencoded bytes 0x80-0xFF back as
+			// they were.
+			return Encoding.GetEncoding("iso-8859-1").GetBytes(str);
 		}
 
 		private string PercentEncodeCharacter(byte chr)

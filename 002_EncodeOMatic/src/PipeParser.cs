@@ -112,7 +112,8 @@ namespace EncodeOMatic
                 break;
                 
               case ParseState.PipeConfigure:
-                switch(itemString)
+                // Quoted text is always a key or value, even when empty or such a token as "}".
+                switch(outputPipeExpected ? null : itemString)
                   {
                   case "":
                   case "=":
@@ -195,6 +196,9 @@ namespace EncodeOMatic
                 skey = System.Text.Encoding.UTF8.GetString(((IInput)post).Data);
                 ((IOutput)post).Source = new StringInput(cpipe.GetValue(key));
                 sval = System.Text.Encoding.UTF8.GetString(((IInput)post).Data);
+                // A value that would read as nothing or as a token of the braces is quoted.
+                if (Array.IndexOf(new string[] {"", "=", ",", "}"}, sval) >= 0)
+                  sval = "\"" + sval + "\"";
                 
                 config += skey + " = " + sval + " ";
                 }

@@ -240,9 +240,8 @@ namespace EncodeOMatic
 		{
 			if (endIdx > startIdx)
 			{
-				// A range that ends inside a multi-byte UTF-8 sequence decodes to U+FFFD at the
-				// cut.
-				string data = Encoding.UTF8.GetString(input, startIdx, endIdx - startIdx);
+				// Read as ISO-8859-1, one char for each byte, so a range may end anywhere.
+				string data = Encoding.GetEncoding("iso-8859-1").GetString(input, startIdx, endIdx - startIdx);
 				string str = "";
 				int i = 0;
 				Regex mat = new Regex(mMatcherString);
@@ -264,8 +263,8 @@ namespace EncodeOMatic
 							// passes, so "=41" stays "=41".
 							if (mat.IsMatch("" + StringToChar(data, i)))
 							{
-								// Values 0x80-0xFF become chars U+0080-U+00FF and then two UTF-8
-								// bytes: "=E9" gives C3 A9.
+								// Values 0x80-0xFF become chars U+0080-U+00FF and then that one
+								// byte: "=E9" gives E9.
 								str += StringToChar(data, i);
 								i += "=XX".Length;
 							}
@@ -290,7 +289,7 @@ namespace EncodeOMatic
 					}
 				}
 
-				return Encoding.UTF8.GetBytes(str);
+				return Encoding.GetEncoding("iso-8859-1").GetBytes(str);
 			}
 			else
 				return new byte[0];

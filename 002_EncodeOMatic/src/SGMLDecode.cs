@@ -173,16 +173,16 @@ namespace EncodeOMatic {
    if(str.Length-idx > 2 && str[idx] == '&') {
     if(str[idx+1] == '#') {
      int i = str.IndexOf(';', idx+1);
-     char c = '\0';
      if(i != -1) {
       try {
        // Parse failures are caught below. "&#;" and "&#x;" give an empty number, and text such as
        // "&#12 ab;" holds non-digits, so all of these are rejected rather than thrown.
        // NumberStyles.None allows digits only, with no sign or spaces.
+       // A value past the last code point throws in CodePointToString, so it is rejected too.
        if(str[idx+2] == 'x' || str[idx+2] == 'X')
-        c = (char)int.Parse(str.Substring(idx+3,i-(idx+3)), System.Globalization.NumberStyles.AllowHexSpecifier);
+        CodePointToString(int.Parse(str.Substring(idx+3,i-(idx+3)), System.Globalization.NumberStyles.AllowHexSpecifier));
        else
-        c = (char)int.Parse(str.Substring(idx+2,i-(idx+2)), System.Globalization.NumberStyles.None);
+        CodePointToString(int.Parse(str.Substring(idx+2,i-(idx+2)), System.Globalization.NumberStyles.None));
        result = true;
       } catch(Exception) {
       }
@@ -199,7 +199,7 @@ namespace EncodeOMatic {
   /// Converts the reference at idx to its character. Check it with IsEncodedCharacter first, since
   /// anything else throws. Hexadecimal references may start with "&amp;#x" or "&amp;#X".
   /// </summary>
-  private char StringToChar(string str, int idx) {
+  private string StringToChar(string str, int idx) {
    if(str[idx] != '&') {
     throw new Exception("SGMLDecode: Not a SGML encoded character.");
    }
@@ -208,15 +208,23 @@ namespace EncodeOMatic {
     if(i == -1)
      throw new Exception("SGMLDecode: Not a SGML encoded character.");
     if(str[idx+2] == 'x' || str[idx+2] == 'X')
-     return (char)int.Parse(str.Substring(idx+3,i-(idx+3)), System.Globalization.NumberStyles.AllowHexSpecifier);
+     return CodePointToString(int.Parse(str.Substring(idx+3,i-(idx+3)), System.Globalization.NumberStyles.AllowHexSpecifier));
     else
-     return (char)int.Parse(str.Substring(idx+2,i-(idx+2)), System.Globalization.NumberStyles.None);
+     return CodePointToString(int.Parse(str.Substring(idx+2,i-(idx+2)), System.Globalization.NumberStyles.None));
    } else {
     char c = StringLiteralToChar(str, idx);
     if(c == '\0')
      throw new Exception("SGMLDecode: Not a SGML encoded character.");
-    return c;
+    return c.ToString();
    }
+  }
+
+  /// <summary>
+  /// A code point past U+FFFF gives its surrogate pair. Lower values give one char, surrogates
+  /// included, so the two references SGMLEncode writes for a pair join again.
+  /// </summary>
+  private static string CodePointToString(int value) {
+   return value > 0xFFFF ? char.ConvertFromUtf32(value) : ((char)value).ToString();
   }
   
   /// <summary>

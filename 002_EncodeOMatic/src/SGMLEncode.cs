@@ -60,13 +60,12 @@ namespace EncodeOMatic {
   /// </summary>
   public int TranslateOutputByteIndexToInputByteIndex(int outputByteIndex, bool roundUp) {
    byte[] inputData = mSource.Data;
-   int outputLength = Data.Length;
-   for(int cur = 0; cur < outputLength; cur++) {
+   for(int cur = 0; cur <= inputData.Length; cur++) {
     byte[] outputData = Translate(inputData, 0, cur);
     if(outputData.Length > outputByteIndex)
      return cur - (roundUp?0:1);
    }
-   return outputLength - (roundUp?0:1);
+   return inputData.Length - (roundUp?0:1);
   }
   
   

@@ -1,10 +1,19 @@
+using System.Text;
 using Xunit;
 
 namespace EncodeOMatic.Tests
 {
-    /// <summary>How each pipe stands in a chain: its sources and its index translation.</summary>
+    /// <summary>How each pipe stands in a chain: its sources, the bytes it passes and its indexes.</summary>
     public class PipeChainTests
     {
+        static ContainerPipe Chain(string description, string text)
+        {
+            ContainerPipe pipe = (ContainerPipe)new ContainerPipeFactory().Create();
+            pipe.Source = new StringInput(text);
+            pipe.SetValue("description", description);
+            return pipe;
+        }
+
         [Fact]
         public void EveryPipeFindsASourceTwoStagesUp()
         {
@@ -19,6 +28,44 @@ namespace EncodeOMatic.Tests
                 Assert.True(second.HasSource(input), factory.GetName());
                 Assert.False(second.HasSource(new StringInput("41")), factory.GetName());
             }
+        }
+
+        [Theory]
+        [InlineData("[ percentdecode ]", "caf%C3%A9", "caf\u00e9")]
+        [InlineData("[ quotedprintabledecode ]", "caf=C3=A9", "caf\u00e9")]
+        [InlineData("[ percentencode { encode = a } ]", "caf\u00e9", "c%61f\u00e9")]
+        [InlineData("[ sgmldecode ]", "&#128512;&#x1F600;&#1114112;", "\U0001F600\U0001F600&#1114112;")]
+        public void BytesAndCodePointsComeThroughWhole(string chain, string text, string expected)
+        {
+            Assert.Equal(expected, Encoding.UTF8.GetString(Chain(chain, text).Data));
+        }
+
+        [Fact]
+        public void HexEncodeIndexesCountTheLineEnds()
+        {
+            ContainerPipe pipe = Chain("[ hexencode ]", "ABCDEFGHIJ");
+            // Byte 8 starts the second line, after eight "XX " groups and the CR LF.
+            Assert.Equal(25, pipe.TranslateInputByteIndexToOutputByteIndex(8, false));
+            Assert.Equal(25, pipe.TranslateInputByteIndexToOutputByteIndex(7, true));
+            Assert.Equal(7, pipe.TranslateOutputByteIndexToInputByteIndex(24, false));
+            Assert.Equal(9, pipe.TranslateOutputByteIndexToInputByteIndex(28, false));
+        }
+
+        [Fact]
+        public void SgmlEncodeMapsAnOutputIndexAtTheEndToTheLastInputByte()
+        {
+            ContainerPipe pipe = Chain("[ sgmlencode ]", "<");
+            Assert.Equal(0, pipe.TranslateOutputByteIndexToInputByteIndex(4, false));
+        }
+
+        [Theory]
+        [InlineData("")]
+        [InlineData("}")]
+        public void ClonedPipeKeepsAValueThatReadsAsAToken(string value)
+        {
+            IConfigurable pipe = (IConfigurable)new PercentEncodeFactory().Create();
+            pipe.SetValue("encode", value);
+            Assert.Equal(value, ((IConfigurable)PipeParser.ClonePipe(pipe)).GetValue("encode"));
         }
     }
 }
