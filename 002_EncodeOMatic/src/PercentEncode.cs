@@ -210,7 +210,8 @@ namespace EncodeOMatic
 					return i - (roundUp ? 0 : 1);
 			}
 
-			return maxIdx - (roundUp ? 0 : 1);
+			// No prefix passes an index at or past the end, which falls in the last input byte.
+			return srcData.Length - (roundUp ? 0 : 1);
         }
 
 		private byte[] Translate(byte[] data)

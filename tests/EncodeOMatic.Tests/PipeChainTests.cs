@@ -51,11 +51,12 @@ namespace EncodeOMatic.Tests
             Assert.Equal(9, pipe.TranslateOutputByteIndexToInputByteIndex(28, false));
         }
 
-        [Fact]
-        public void SgmlEncodeMapsAnOutputIndexAtTheEndToTheLastInputByte()
+        [Theory]
+        [InlineData("[ sgmlencode ]", "<", 4)]
+        [InlineData("[ percentencode ]", "AB", 6)]
+        public void EncoderMapsAnOutputIndexAtTheEndToTheLastInputByte(string chain, string text, int end)
         {
-            ContainerPipe pipe = Chain("[ sgmlencode ]", "<");
-            Assert.Equal(0, pipe.TranslateOutputByteIndexToInputByteIndex(4, false));
+            Assert.Equal(text.Length - 1, Chain(chain, text).TranslateOutputByteIndexToInputByteIndex(end, false));
         }
 
         [Theory]
