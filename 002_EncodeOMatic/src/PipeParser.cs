@@ -158,6 +158,8 @@ namespace EncodeOMatic
               }
             }
           }
+        // The end of a line is no quote, so the flip after its last part is undone.
+        outputPipeExpected = !outputPipeExpected;
         }
     }
 

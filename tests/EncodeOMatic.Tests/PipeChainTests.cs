@@ -68,5 +68,14 @@ namespace EncodeOMatic.Tests
             pipe.SetValue("encode", value);
             Assert.Equal(value, ((IConfigurable)PipeParser.ClonePipe(pipe)).GetValue("encode"));
         }
+
+        [Fact]
+        public void EveryCommandLinePartIsSplitAlike()
+        {
+            System.Collections.ArrayList pipes = new System.Collections.ArrayList();
+            PipeParser.FromCommandLine(new string[] { "gui", "[ percentencode { encode = a } hexencode ]" }, pipes);
+            Assert.Equal(2, pipes.Count);
+            Assert.Equal("a", ((IConfigurable)pipes[0]).GetValue("encode"));
+        }
     }
 }
