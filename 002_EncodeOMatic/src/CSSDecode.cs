@@ -145,9 +145,10 @@ namespace EncodeOMatic
 			if (inputByteIndex > data.Length)
 				inputByteIndex = data.Length;
 
-			// The output position is the encoded length of the first inputByteIndex characters.
+			// The output position is the encoded length of the characters in the first
+			// inputByteIndex bytes; a character cut by the index counts only when rounding up.
 			// With the default pattern, "a$" encodes to "a\000024", so index 2 maps to 8.
-			return Translate(data, 0, inputByteIndex).Length;
+			return Translate(data, 0, System.Text.Encoding.UTF8.GetDecoder().GetCharCount(data, 0, inputByteIndex, roundUp)).Length;
 		}
 
 		public int TranslateOutputByteIndexToInputByteIndex(int outputByteIndex, bool roundUp)
@@ -161,13 +162,15 @@ namespace EncodeOMatic
 			if (outputByteIndex > dataLength)
 				outputByteIndex = dataLength;
 
-			// 1 is the smallest window size (a character URL encodes to 3 characters)
+			// A character CSS encodes to at most 7 bytes, so no window of outputByteIndex/7 bytes passes it
 			// dataLength is the largest window size
-			for (int inputByteSize = (outputByteIndex/3) + 1; inputByteSize < dataLength; ++inputByteSize)
+			for (int inputByteSize = (outputByteIndex/7) + 1; inputByteSize < dataLength; ++inputByteSize)
 			{
 				// Each pass re-encodes a longer prefix from the start. The first prefix whose
 				// encoding reaches past outputByteIndex is the one that holds that output byte.
-				byte[] result = Translate(data, 0, inputByteSize);
+				// A character cut by the prefix counts only when rounding down, so rounding down
+				// finds its first byte and rounding up the byte after its last.
+				byte[] result = Translate(data, 0, System.Text.Encoding.UTF8.GetDecoder().GetCharCount(data, 0, Math.Min(inputByteSize, data.Length), !roundUp));
 				if (result.Length > outputByteIndex)
 					return inputByteSize - (roundUp ? 0 : 1);
 			}

@@ -66,6 +66,20 @@ namespace EncodeOMatic.Tests
             Assert.Equal(expected, Run(chain, text));
         }
 
+        [Theory]
+        // "\u00e9" takes two bytes, so input byte 2 ("$") starts at output 7, and output 14 ("x")
+        // comes from input byte 3.
+        [InlineData("\u00e9$x", true, 2, 7)]
+        [InlineData("\u00e9$x", false, 14, 3)]
+        // Each "$" encodes to seven bytes, so output 7 starts the second one.
+        [InlineData("$$$$", false, 7, 1)]
+        public void CssEncodeTranslatesByteIndexes(string text, bool fromInput, int index, int expected)
+        {
+            ContainerPipe pipe = Chain("[ cssencode ]", text);
+            Assert.Equal(expected, fromInput ? pipe.TranslateInputByteIndexToOutputByteIndex(index, false)
+                                             : pipe.TranslateOutputByteIndexToInputByteIndex(index, false));
+        }
+
         [Fact]
         public void InvertingDecodersGivesEncodersWithTheirSettings()
         {
