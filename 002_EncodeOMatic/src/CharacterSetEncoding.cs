@@ -26,9 +26,9 @@ public class CharacterSetEncoding
     public static uint CP_OEMCP = 1 ;
     public static uint CP_MACCP = 2 ;
     public static uint CP_THREAD_ACP = 3 ;
-    public static uint CP_SYMBOL = 4 ;
-    public static uint CP_UTF7 = 6 ;
-    public static uint CP_UTF8 = 6 ;
+    public static uint CP_SYMBOL = 42 ;
+    public static uint CP_UTF7 = 65000 ;
+    public static uint CP_UTF8 = 65001 ;
 
 
     [DllImport("kernel32.dll")]
@@ -58,6 +58,8 @@ public class CharacterSetEncoding
 	// Decodes with the system ANSI code page. The result is the count of UTF-16 characters
 	// written, or 0 on failure.
 	int aresult = MultiByteToWideChar(CP_ACP, 0, input, input.Length, output, output.Capacity) ;
+	// No null is written after the characters, so the buffer is cut to the count.
+	output.Length = aresult ;
 	System.Console.WriteLine(aresult + ", " + output) ;
 
 	// The result is the number of bytes written into rInput, or 0 on failure.

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -29,6 +30,24 @@ namespace EncodeOMatic.Tests
                 Assert.Contains(name, webNames);
             foreach (string name in misfits.Split(','))
                 Assert.DoesNotContain(name, webNames);
+        }
+
+        [Fact]
+        public void DlltestConvertsTheTextToUtf7()
+        {
+            TextWriter oldOut = Console.Out;
+            StringWriter output = new StringWriter();
+            try
+            {
+                Console.SetOut(output);
+                MainChooser.Main(new string[] { "dlltest" });
+            }
+            finally
+            {
+                Console.SetOut(oldOut);
+            }
+            // 37 bytes written: the 34 characters with each '+' written as "+-".
+            Assert.Contains("37, System.Byte[], testing,testing.1+ACo-2+ACM-3+ACQ-", output.ToString());
         }
     }
 }
