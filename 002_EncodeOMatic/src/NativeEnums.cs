@@ -42,7 +42,7 @@ namespace EncodeOMatic
   public enum GetStringScriptsFlags
     {
     /// <summary>Allow inherited common scripts.</summary>
-    AllowInheritedCommon         = 0,
+    AllowInheritedCommon         = 1,
     }
 
   /// <summary>

@@ -46,7 +46,7 @@ namespace EncodeOMatic.Tests
 
         [Theory]
         [InlineData(0u, "Latn;Cyrl;")]
-        [InlineData(1u, "Latn;Zyyy;Cyrl;Zinh;")]
+        [InlineData((uint) GetStringScriptsFlags.AllowInheritedCommon, "Latn;Zyyy;Cyrl;Zinh;")]
         public void StringScriptsLeaveOutCommonAndInheritedWithoutFlag1(uint flags, string expected)
         {
             Assert.Equal(expected, NationalLanguageSupportUtilities.GetStringScripts(flags, "a 1\u0431\u0301b"));
