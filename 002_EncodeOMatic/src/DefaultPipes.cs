@@ -104,6 +104,7 @@ namespace EncodeOMatic
                         if (count > 0)
                             outputStream.Write(buffer,0, count);
                     } while (count > 0);
+                    stream.Close();
                 }
                 else
                 {

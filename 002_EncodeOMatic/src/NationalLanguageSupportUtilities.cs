@@ -313,6 +313,9 @@ namespace EncodeOMatic
         {
         string buffer = new string ('.', size);
         size = NormalizeStringImport((uint) normalizationForm, input, input.Length, buffer, buffer.Length);
+        // The second call fails with zero or less, for example when the buffer is too small.
+        if (size <= 0 && input.Length > 0)
+          throw Win32ErrorToException (Marshal.GetLastWin32Error ());
 
         // Trims to the count actually written, since the queried size may exceed the normalized
         // length.
@@ -343,9 +346,8 @@ namespace EncodeOMatic
         string buffer = new string ('.', size);
         size = GetStringScriptsImport(flags, input, input.Length, buffer, buffer.Length);
 
-        // Drops the trailing null counted in size; with size 0 for empty input this would be
-        // Substring(0, -1), which throws.
-        return buffer.Substring (0, size-1);
+        // Drops the trailing null counted in size; size 0 for empty input leaves no list.
+        return (size == 0 && input.Length == 0) ? "" : buffer.Substring (0, size-1);
         }
       else
         // Error!
@@ -388,8 +390,9 @@ namespace EncodeOMatic
         string buffer = new string ('.', size);
         size = DownlevelGetLocaleScriptsImport(input, buffer, buffer.Length);
 
-        // Removes the null terminator counted in size before returning the list.
-        return buffer.Substring (0, size-1);
+        // Removes the null terminator counted in size before returning the list; size 0 for an
+        // empty name leaves no list.
+        return (size == 0 && input.Length == 0) ? "" : buffer.Substring (0, size-1);
         }
       else
         // Error!

@@ -172,7 +172,8 @@ namespace EncodeOMatic
 
         public int TranslateOutputByteIndexToInputByteIndex(int outputByteIndex, bool roundUp)
         {
-			// The same prefix search as in PercentEncode, bounded by index / 3 + 1 and index + 3.
+			// The same prefix search as in PercentEncode, bounded by index / 6 + 1 and index + 3:
+			// an input byte gives at most 6 bytes, an escape and the soft line break before it.
 			byte[] srcData = mSource.Data;
 			int maxIdx = Data.Length;
 
@@ -182,7 +183,7 @@ namespace EncodeOMatic
 			if (outputByteIndex > maxIdx)
 				outputByteIndex = maxIdx;
 
-			for (int i = outputByteIndex / 3 + 1; i < maxIdx; i++)
+			for (int i = outputByteIndex / 6 + 1; i < maxIdx; i++)
 			{
 				byte[] tmp = Translate (srcData, 0, i);
 
@@ -210,11 +211,12 @@ namespace EncodeOMatic
 			{
 				// Starts a soft line break before the current byte in two cases. One is when a CR
 				// or LF follows a literal space or tab, so the blank does not end a line. The
-				// other is when the line already holds more than 73 characters. 25 encoded bytes
-				// reach 75 characters, so with the '=' a line holds at most 76.
+				// other is when the line already holds more than 73 characters, or 73 before a byte
+				// to encode. 25 encoded bytes reach 75 characters, so with the '=' a line holds at
+				// most 76.
 				if ((isTrailingBlank &&
 					(data[i] == '\r' || data[i] == '\n')) ||
-					lineLen > 73)
+					lineLen > (mat.IsMatch("" + (char) data[i]) ? 72 : 73))
 				{
 					// Line too long.
 					str += '=';
