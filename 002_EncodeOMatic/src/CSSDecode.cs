@@ -175,7 +175,8 @@ namespace EncodeOMatic
 					return inputByteSize - (roundUp ? 0 : 1);
 			}
 
-			return dataLength - (roundUp ? 0 : 1);
+			// No prefix passes an index at or past the end, which falls in the last input byte.
+			return data.Length - (roundUp ? 0 : 1);
 		}
 
 		/////////////////////////////////////////////////////////////////////////

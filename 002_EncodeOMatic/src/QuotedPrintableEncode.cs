@@ -191,7 +191,8 @@ namespace EncodeOMatic
 					return i - (roundUp ? 0 : 1);
 			}
 
-			return maxIdx - (roundUp ? 0 : 1);
+			// No prefix passes an index at or past the end, which falls in the last input byte.
+			return srcData.Length - (roundUp ? 0 : 1);
         }
 
 		private byte[] Translate(byte[] data)
@@ -246,8 +247,9 @@ namespace EncodeOMatic
 				}
 			}
 
-			// Literal bytes 0x80-0xFF become two UTF-8 bytes each.
-			return Encoding.UTF8.GetBytes(str);
+			// Each char stands for one byte, so ISO-8859-1 gives literal bytes 0x80-0xFF back as
+			// they were.
+			return Encoding.GetEncoding("iso-8859-1").GetBytes(str);
 		}
 
 		private string QuotedPrintableEncodeCharacter(byte chr)

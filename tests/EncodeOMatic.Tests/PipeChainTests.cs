@@ -34,6 +34,7 @@ namespace EncodeOMatic.Tests
         [InlineData("[ percentdecode ]", "caf%C3%A9", "caf\u00e9")]
         [InlineData("[ quotedprintabledecode ]", "caf=C3=A9", "caf\u00e9")]
         [InlineData("[ percentencode { encode = a } ]", "caf\u00e9", "c%61f\u00e9")]
+        [InlineData("[ quotedprintableencode { encode = a } ]", "caf\u00e9", "c=61f\u00e9")]
         [InlineData("[ sgmldecode ]", "&#128512;&#x1F600;&#1114112;", "\U0001F600\U0001F600&#1114112;")]
         public void BytesAndCodePointsComeThroughWhole(string chain, string text, string expected)
         {
@@ -54,6 +55,8 @@ namespace EncodeOMatic.Tests
         [Theory]
         [InlineData("[ sgmlencode ]", "<", 4)]
         [InlineData("[ percentencode ]", "AB", 6)]
+        [InlineData("[ cssencode ]", "$", 7)]
+        [InlineData("[ quotedprintableencode ]", "==", 6)]
         public void EncoderMapsAnOutputIndexAtTheEndToTheLastInputByte(string chain, string text, int end)
         {
             Assert.Equal(text.Length - 1, Chain(chain, text).TranslateOutputByteIndexToInputByteIndex(end, false));
