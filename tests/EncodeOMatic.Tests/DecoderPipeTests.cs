@@ -6,7 +6,7 @@ namespace EncodeOMatic.Tests
     public class DecoderPipeTests
     {
         /// <summary>Joins the chain as the program does and returns what it makes of text.</summary>
-        static ContainerPipe Chain(string description, string text)
+        internal static ContainerPipe Chain(string description, string text)
         {
             ContainerPipe pipe = (ContainerPipe)new ContainerPipeFactory().Create();
             pipe.Source = new StringInput(text);

@@ -6,14 +6,6 @@ namespace EncodeOMatic.Tests
     /// <summary>How each pipe stands in a chain: its sources, the bytes it passes and its indexes.</summary>
     public class PipeChainTests
     {
-        static ContainerPipe Chain(string description, string text)
-        {
-            ContainerPipe pipe = (ContainerPipe)new ContainerPipeFactory().Create();
-            pipe.Source = new StringInput(text);
-            pipe.SetValue("description", description);
-            return pipe;
-        }
-
         [Fact]
         public void EveryPipeFindsASourceTwoStagesUp()
         {
@@ -38,13 +30,13 @@ namespace EncodeOMatic.Tests
         [InlineData("[ sgmldecode ]", "&#128512;&#x1F600;&#1114112;", "\U0001F600\U0001F600&#1114112;")]
         public void BytesAndCodePointsComeThroughWhole(string chain, string text, string expected)
         {
-            Assert.Equal(expected, Encoding.UTF8.GetString(Chain(chain, text).Data));
+            Assert.Equal(expected, Encoding.UTF8.GetString(DecoderPipeTests.Chain(chain, text).Data));
         }
 
         [Fact]
         public void HexEncodeIndexesCountTheLineEnds()
         {
-            ContainerPipe pipe = Chain("[ hexencode ]", "ABCDEFGHIJ");
+            ContainerPipe pipe = DecoderPipeTests.Chain("[ hexencode ]", "ABCDEFGHIJ");
             // Byte 8 starts the second line, after eight "XX " groups and the CR LF.
             Assert.Equal(25, pipe.TranslateInputByteIndexToOutputByteIndex(8, false));
             Assert.Equal(25, pipe.TranslateInputByteIndexToOutputByteIndex(7, true));
@@ -59,7 +51,7 @@ namespace EncodeOMatic.Tests
         [InlineData("[ quotedprintableencode ]", "==", 6)]
         public void EncoderMapsAnOutputIndexAtTheEndToTheLastInputByte(string chain, string text, int end)
         {
-            Assert.Equal(text.Length - 1, Chain(chain, text).TranslateOutputByteIndexToInputByteIndex(end, false));
+            Assert.Equal(text.Length - 1, DecoderPipeTests.Chain(chain, text).TranslateOutputByteIndexToInputByteIndex(end, false));
         }
 
         [Theory]
