@@ -56,7 +56,7 @@ namespace EncodeOMatic
 
     /// <summary>
     /// Repeats until one command is resolved; unknown or ambiguous input prints a message and asks
-    /// again.
+    /// again. At the end of the input it returns null.
     /// </summary>
     private Command Prompt()
     {
@@ -73,7 +73,9 @@ namespace EncodeOMatic
 
           // Input is trimmed and lower-cased, and names are lower-cased too, so matching ignores
           // case and surrounding spaces.
-          ln = System.Console.ReadLine().Trim().ToLower();
+          ln = System.Console.ReadLine()?.Trim().ToLower();
+          // The end of the input gives no line and no command, which ends Loop.
+          if (null == ln) break;
 
           if (null != ln)
           {
@@ -449,7 +451,7 @@ namespace EncodeOMatic
             inIndex = dbgPrompt.mPipe.TranslateOutputByteIndexToInputByteIndex(outIndex, roundUp);
           }
 
-          System.Console.WriteLine("Translated Index: " + byteIndex);
+          System.Console.WriteLine("Translated Index: " + (indexIsInput ? outIndex : inIndex));
 
           byte[] inputBytes = dbgPrompt.mInput.Data;
           // An index below zero or past the data length makes these arrays fail to allocate; the

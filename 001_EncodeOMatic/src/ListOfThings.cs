@@ -109,6 +109,11 @@ namespace EncodeOMatic
 	class ListCodePagesWindow : ListWindowBase
 	{
 		ProgressBarWindow mProgressBarWindow;
+		/// <summary>
+		/// Runs work on the thread the windows were made on; the dialog's own handle is gone once it
+		/// is closed.
+		/// </summary>
+		SynchronizationContext mWindowThread;
 
 		public ListCodePagesWindow()
 			: base("Available Code Pages")
@@ -177,6 +182,9 @@ namespace EncodeOMatic
 						break;
 					}
 				}
+				// The rest runs on the windows' own thread, in one go, so the rows are in before
+				// the constructor's waiting ShowDialog returns and shows the list.
+				mWindowThread.Send(delegate {
 				// An OK result lets the constructor's waiting ShowDialog go on to show the list.
 				if (mProgressBarWindow.Visible)
 				{
@@ -190,6 +198,7 @@ namespace EncodeOMatic
 				{
 					InitList();
 				}				
+				}, null);
 			}
 		}
 
@@ -197,10 +206,11 @@ namespace EncodeOMatic
 		protected override void InitList()
 		{
 			// With nothing cached, this starts the scan and returns without columns; FillList
-			// calls back here once the scan completes.
+			// has the window's thread call back here once the scan completes.
 			if (0 == sAllEncodings.Count)
 			{
 				mProgressBarWindow = new ProgressBarWindow("Loading Code Pages...");
+				mWindowThread = SynchronizationContext.Current;
 				new Thread(new ThreadStart(FillList)).Start();
 			}
 			else

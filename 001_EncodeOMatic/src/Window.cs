@@ -58,7 +58,8 @@ namespace EncodeOMatic {
         }
 
         public static void LoadDefaultsSettings() {
-            // The favorite pipe factory is registered only here, after defaults are loaded.
+            // The favorite pipe factory is registered here, after defaults are loaded; a settings
+            // file that loads brings it back with the pipe factory list saved in it.
             Favorites.GetList().LoadDefaults();
             PipeFactoryList.GetList().AddPipeFactory(new FavoritePipeFactory());
         }
@@ -74,8 +75,12 @@ namespace EncodeOMatic {
                                Environment.SpecialFolder.LocalApplicationData) + "/" +
                                "encodeomaticdotnet.configuration",
                                 FileMode.Create);
+            try {
                                 Favorites.GetList().Save(streamOutput);
+            }
+            finally {
                                 streamOutput.Close();
+            }
             }
 
         public static void CheckNLS() {

@@ -1,5 +1,8 @@
 using System;
+using System.Collections;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -93,6 +96,41 @@ namespace EncodeOMatic.Tests
                 window.FromCommandLine(new string[] { "gui", "[", "hexencode", "]" });
                 Assert.Equal("[ hexencode ]", window.ToCommandLine());
             }
+        }
+
+        [Fact]
+        public void CodePageScanClosesItsDialogAndFillsTheListOnTheWindowsThread()
+        {
+            // With nothing cached, opening the window scans on a worker thread, as the first time.
+            ArrayList cache = (ArrayList)typeof(ListWindowBase)
+                .GetField("sAllEncodings", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null);
+            cache.Clear();
+            bool hooked = false;
+            int closedOn = 0, rowsShown = -1;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 10;
+            timer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    if (form.Text == "Loading Code Pages..." && !hooked)
+                    {
+                        hooked = true;
+                        form.FormClosed += delegate { closedOn = Thread.CurrentThread.ManagedThreadId; };
+                    }
+                    else if (form.Text == "Available Code Pages" && form.Visible)
+                    {
+                        rowsShown = ((ListView)form.Controls[0]).Items.Count;
+                        form.Close();
+                    }
+                }
+            };
+            timer.Start();
+            new ListCodePagesWindow().Dispose();
+            timer.Dispose();
+
+            Assert.Equal(Thread.CurrentThread.ManagedThreadId, closedOn);
+            Assert.Equal(cache.Count, rowsShown);
         }
     }
 }

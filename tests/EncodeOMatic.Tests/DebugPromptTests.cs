@@ -11,12 +11,18 @@ namespace EncodeOMatic.Tests
         /// <summary>Types the lines into the cmd mode's prompt and returns what it printed.</summary>
         internal static string RunPrompt(params string[] lines)
         {
+            return RunInput(string.Join("\n", lines) + "\nexit\n");
+        }
+
+        /// <summary>Gives the cmd mode this whole standard input and returns what it printed.</summary>
+        static string RunInput(string input)
+        {
             TextReader oldIn = Console.In;
             TextWriter oldOut = Console.Out;
             StringWriter output = new StringWriter();
             try
             {
-                Console.SetIn(new StringReader(string.Join("\n", lines) + "\nexit\n"));
+                Console.SetIn(new StringReader(input));
                 Console.SetOut(output);
                 EncodeOMaticDebugPrompt.Main(new string[] { "cmd" });
             }
@@ -33,6 +39,13 @@ namespace EncodeOMatic.Tests
         {
             string output = RunPrompt("setpipe", "[ hexencode ]", "setinput", "AB");
             Assert.Contains("41 42", output);
+        }
+
+        [Fact]
+        public void EndOfInputWithoutExitEndsThePrompt()
+        {
+            string output = RunInput("setpipe\n[ hexencode ]\nsetinput\nAB\n");
+            Assert.EndsWith("41 42 \n? ", output.Replace("\r", ""));
         }
 
         [Fact]
