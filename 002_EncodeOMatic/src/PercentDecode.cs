@@ -306,6 +306,9 @@ namespace EncodeOMatic
             // An empty or reversed range returns an empty array without building the Regex.
             if ( endIdx > startIdx )
             {
+                // Data that is not valid UTF-8 throws here; the text is then read as ISO-8859-1, one
+                // char for each byte.
+                StreamPipe.ConvertToUtf8(input, startIdx, endIdx - startIdx);
                 string str = Encoding.GetEncoding("iso-8859-1").GetString(input, startIdx, endIdx - startIdx);
                 string result = "";
                 int i = 0;
