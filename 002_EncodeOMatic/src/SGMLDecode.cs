@@ -6,7 +6,6 @@ namespace EncodeOMatic {
  using System.Runtime.CompilerServices;
  using System.Text.RegularExpressions;
  using System.Text;
- using SafeObject = System.Object;
  
  /// <summary>
  /// Turns entity references back into characters. A reference is decoded only when the character it
@@ -511,7 +510,7 @@ namespace EncodeOMatic {
   /// Forwards change notifications with this stage as sender. The EventArgs is null when the change
   /// starts in this stage.
   /// </summary>
-  private void SourceChanged(SafeObject o, System.EventArgs e) {
+  private void SourceChanged(object o, System.EventArgs e) {
    if(mInputChanged != null) mInputChanged(this, e);
   }
 

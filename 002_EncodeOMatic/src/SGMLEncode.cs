@@ -6,7 +6,6 @@ namespace EncodeOMatic {
  using System.Runtime.CompilerServices;
  using System.Text.RegularExpressions;
  using System.Text;
- using SafeObject = System.Object;
  
  /// <summary>
  /// Turns each character that matches the pattern into an entity reference: five characters by
@@ -209,7 +208,7 @@ namespace EncodeOMatic {
    return ary;
   }
 
-  private void SourceChanged(SafeObject o, System.EventArgs e) {
+  private void SourceChanged(object o, System.EventArgs e) {
    if(mInputChanged != null) mInputChanged(this, e);
   }
 
