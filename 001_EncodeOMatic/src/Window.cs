@@ -488,9 +488,9 @@ namespace EncodeOMatic {
         }
         private void ListPossibleCodePagesMenuItemPressed(object s, EventArgs e) {
             ListPossibleCodePagesWindow
-                listPossibleCodePagedWindow =
+                listPossibleCodePagesWindow =
                 new ListPossibleCodePagesWindow(mOutput.Source.Data);
-            listPossibleCodePagedWindow.MaybeDisplay();
+            listPossibleCodePagesWindow.MaybeDisplay();
         }
 
         /// <summary>

@@ -5,7 +5,7 @@ using System.Collections;
 namespace EncodeOMatic
 {
 	/// <summary>
-	/// PipeExplorer summary description.
+	/// Guesses the chain of decoders that undoes the encodings of some data.
 	/// </summary>
 	public class PipeExplorer
 	{
@@ -57,31 +57,31 @@ namespace EncodeOMatic
         /// </summary>
         public static IOutput GuessEncodings(byte[] bytes)
         {
-            HexDecode HexDecode = 
+            HexDecode hexDecode = 
                 (HexDecode) new HexDecodeFactory().Create();
             // Strict mode means only clean hex text decodes, rather than any data that holds a few
             // hex digits.
-            HexDecode.SetValue("strict", "true");
+            hexDecode.SetValue("strict", "true");
 
-            BaseConversion BinaryDecode = 
+            BaseConversion binaryDecode = 
                 (BaseConversion) new BaseConversionFactory().Create();
             // Converts text written in binary digits into hex text.
-            BinaryDecode.SetValue ("to-alphabet", "0123456789ABCDEF");
-            BinaryDecode.SetValue ("from-alphabet", "01");
+            binaryDecode.SetValue ("to-alphabet", "0123456789ABCDEF");
+            binaryDecode.SetValue ("from-alphabet", "01");
 
-            SlashEscapeDecode Slash = 
+            SlashEscapeDecode slashDecode = 
                 (SlashEscapeDecode) new SlashEscapeDecodeFactory().Create();
-            Slash.SetValue("style", "mix");
+            slashDecode.SetValue("style", "mix");
 
-            DecoderEntry[] Decoders = 
+            DecoderEntry[] decoders = 
 			{
-				new DecoderEntry(30, (ICreated) BinaryDecode),
+				new DecoderEntry(30, (ICreated) binaryDecode),
 				new DecoderEntry(10, new SGMLDecodeFactory().Create()),
 				new DecoderEntry(100, new IdnToUnicodeFactory().Create()),
-                new DecoderEntry(21, (ICreated) HexDecode),
+                new DecoderEntry(21, (ICreated) hexDecode),
 				new DecoderEntry(4, new WWWFormURLDecodeFactory().Create()),
 				new DecoderEntry(5, new PercentDecodeFactory().Create()),
-                new DecoderEntry(3, (ICreated) Slash),
+                new DecoderEntry(3, (ICreated) slashDecode),
                 new DecoderEntry(20, new Base64DecodeFactory().Create()),
                 new DecoderEntry(1, new CSSDecodeFactory().Create()),
 				new DecoderEntry(1000, new InflateFactory().Create()),
@@ -102,9 +102,9 @@ namespace EncodeOMatic
                 bool foundMatch = false;
                 pending.RemoveAt(0);
 
-                foreach (DecoderEntry entry in Decoders)
+                foreach (DecoderEntry entry in decoders)
                 {
-                    // The decoder is cloned, so the shared instances in Decoders are never
+                    // The decoder is cloned, so the shared instances in decoders are never
                     // rewired.
                     object createdItem = TryAddPipeCopy(curEntry.mPipe, (IOutput) entry.mPipe);
 
@@ -146,21 +146,20 @@ namespace EncodeOMatic
                 curOutput.Source = edge;
 
                 byte[] outputData = ((IInput) curOutput).Data;
-                bool match = false;
+                bool changed = false;
 
                 if (edgeData.Length == outputData.Length)
                 {
                     for (int i = 0; i < edgeData.Length; i++)
                     {
-                        // "match" here means the output differs from the input.
                         if (edgeData[i] != outputData[i])
-                            match = true;
+                            changed = true;
                     }
                 }
                 else
-                    match = true;
+                    changed = true;
                 
-                if (!match || edgeData.Length <= 0 || outputData.Length <= 0)
+                if (!changed || edgeData.Length <= 0 || outputData.Length <= 0)
                     curOutput = null;
             }
             catch (Exception)

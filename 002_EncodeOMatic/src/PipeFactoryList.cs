@@ -14,7 +14,7 @@ namespace EncodeOMatic
         /// <summary>
         /// Created eagerly and shared; the constructor is private, so GetList is the only way in.
         /// </summary>
-        private static PipeFactoryList sPipe = new PipeFactoryList();
+        private static PipeFactoryList sList = new PipeFactoryList();
         private IList mList;
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace EncodeOMatic
 
         public static PipeFactoryList GetList()
         {
-            return sPipe;
+            return sList;
         }
 
         private PipeFactoryList()

@@ -29,7 +29,7 @@ namespace EncodeOMatic
     {
       // Text is split on double quotes, so pieces alternate between unquoted text split on
       // whitespace and quoted text kept whole; this flag tracks which one comes next.
-      bool outputPipeExpected = true;
+      bool unquotedPartNext = true;
       ParseState state = ParseState.TopLevel;
       object pipe = null;
       bool endPipe = false; 
@@ -45,13 +45,13 @@ namespace EncodeOMatic
         foreach(String part in line.Split(new char[]{'\"'}))
           {
           String[] items;
-          if (outputPipeExpected)
+          if (unquotedPartNext)
             items = part.Split(new char[]{' ', '\n', '\r', '\t'});
           else
             items = new string[] {part};
           // Quote parity carries across parts and lines, so an unmatched quote changes how all
           // later text is split.
-          outputPipeExpected = !outputPipeExpected;
+          unquotedPartNext = !unquotedPartNext;
           foreach(String item in items)
             {
             string itemString = null;
@@ -113,7 +113,7 @@ namespace EncodeOMatic
                 
               case ParseState.PipeConfigure:
                 // Quoted text is always a key or value, even when empty or such a token as "}".
-                switch(outputPipeExpected ? null : itemString)
+                switch(unquotedPartNext ? null : itemString)
                   {
                   case "":
                   case "=":
@@ -159,7 +159,7 @@ namespace EncodeOMatic
             }
           }
         // The end of a line is no quote, so the flip after its last part is undone.
-        outputPipeExpected = !outputPipeExpected;
+        unquotedPartNext = !unquotedPartNext;
         }
     }
 

@@ -234,11 +234,11 @@ namespace EncodeOMatic {
   private char StringLiteralToChar(string input, int idx) {
    // The largest literal string is "&thetasym;", so
    // if we have a index at the beginning we don't skim as deep.
-   const   string probe = "&Mu;";   // &Mu;
-   const   string large = "&thetasym;";
+   const   string shortest = "&Mu;";
+   const   string longest = "&thetasym;";
    string depth = input.Substring(idx);
    
-   int minLen = large.Length>depth.Length?depth.Length:large.Length;
+   int minLen = longest.Length>depth.Length?depth.Length:longest.Length;
    
    // Only the first minLen characters are searched, so a ';' more than ten characters after the
    // '&' rules out a named reference without scanning the rest of the input.
@@ -247,7 +247,7 @@ namespace EncodeOMatic {
    // Rejects early when the ';' makes the reference shorter than "&Mu;", which has four
    // characters, the length of the shortest names such as "&lt;". For "&a;", semiCol is 2 and 2+1
    // < 4.
-   if(depth[0] != '&' || semiCol == -1 || semiCol+1 < probe.Length || semiCol+1 > minLen) {
+   if(depth[0] != '&' || semiCol == -1 || semiCol+1 < shortest.Length || semiCol+1 > minLen) {
     return '\0';
     
    } else if(depth.StartsWith("&nbsp;")) return '\u00A0';
