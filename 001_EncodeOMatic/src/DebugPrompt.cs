@@ -260,7 +260,7 @@ namespace EncodeOMatic
       {
         EncodeOMaticDebugPrompt dbgPrompt = p as EncodeOMaticDebugPrompt;
         // Kept so the previous pipe can be restored if inversion throws.
-        ContainerPipe oldPipe = dbgPrompt.mPipe as ContainerPipe;
+        ContainerPipe oldPipe = dbgPrompt.mPipe;
 
         try
         {

@@ -173,8 +173,7 @@ namespace EncodeOMatic
 			}
 
 			string truncated = inputText.Substring(0, inputByteIndex);
-			byte[] utf8Bytes = Encoding.UTF8.GetBytes(truncated);
-			return (utf8Bytes.Length);
+			return Encoding.UTF8.GetBytes(truncated).Length;
 		}
 
 
@@ -195,13 +194,7 @@ namespace EncodeOMatic
 				outputByteIndex = data.Length;
 			}
 
-			byte[] truncated = new byte[(outputByteIndex)];
-			for (int i = 0; i < outputByteIndex; i++)
-			{
-				truncated[i] = data[i];
-			}
-			Encoding utf8 = Encoding.UTF8;
-			return utf8.GetCharCount(truncated, 0, outputByteIndex) + (roundUp ? 1 : 0);
+			return Encoding.UTF8.GetCharCount(data, 0, outputByteIndex) + (roundUp ? 1 : 0);
 		}
 
 

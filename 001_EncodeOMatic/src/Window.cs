@@ -607,9 +607,7 @@ namespace EncodeOMatic {
             }
 
 
-            TextBoxWindow textBoxWindow = null;
-            textBoxWindow =
-                new TextBoxWindow(
+            new TextBoxWindow(
                     "Locales in Output",
                     "Locales used in Output:",
                         scriptsInOutput + "\r\n" +

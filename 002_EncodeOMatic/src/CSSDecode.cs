@@ -213,7 +213,7 @@ namespace EncodeOMatic
             // Always six hex digits, since a full-length CSS escape ends by itself and a following
             // hex-looking character is not absorbed into it. For example, 'é' (0xE9) gives
             // "\0000E9".
-            return "\\" + IntToString((int)chr, 6);
+            return "\\" + IntToString(chr, 6);
 		}
         private string IntToString(int val, int max)
         {

@@ -422,8 +422,7 @@ namespace EncodeOMatic
     public static int LocaleNameToLCID(string localeName)
       {
       // A zero result means the name could not be mapped; it is returned as is rather than raised.
-      Int32 lcid = DownlevelLocaleNameToLCIDImport(localeName, 0);
-      return lcid;
+      return DownlevelLocaleNameToLCIDImport(localeName, 0);
       }
 
     /// <summary>Performs a test call to a NLS DLL to determine whether it is 

@@ -18,10 +18,8 @@ namespace EncodeOMatic
       list.Add(pipeObj);
       string line = ToCommandLine(list);
       list.Clear();
-      string[] strArray = new String[1];
-      strArray[0] = line;
       // Reuses the cleared list to receive the parsed result; list[0] is the rebuilt pipe.
-      PipeParser.FromCommandLine(strArray, list);
+      PipeParser.FromCommandLine(new string[]{line}, list);
       return list[0];
     }
 
@@ -54,9 +52,8 @@ namespace EncodeOMatic
           unquotedPartNext = !unquotedPartNext;
           foreach(String item in items)
             {
-            string itemString = null;
             ((StringInput)(((IOutput)prePipe).Source)).SetStringInput(item);
-            itemString = System.Text.Encoding.UTF8.GetString(((IInput)prePipe).Data);
+            string itemString = System.Text.Encoding.UTF8.GetString(((IInput)prePipe).Data);
 
             switch(state)
               {
