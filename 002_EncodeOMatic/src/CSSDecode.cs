@@ -231,11 +231,11 @@ namespace EncodeOMatic
         }
         private char IntToHexChar(int val)
         {
-            // 48 is '0' and 65 is 'A', so 11 yields 'B' and hex digits come out upper case.
+            // 11 yields 'B', so hex digits come out upper case.
             if (val >= 0 && val <= 9)
-                return (char)(val + 48);
+                return (char)(val + '0');
             else if (val >= 10 && val <= 15)
-                return (char)(val - 10 + 65);
+                return (char)(val - 10 + 'A');
             else
                 throw new Exception("CSSEncode.IntToHexChar: val must be in [0x00, 0x10)");
         }

@@ -63,7 +63,7 @@ public class CharacterSetEncoding
 	System.Console.WriteLine(aresult + ", " + output) ;
 
 	// The result is the number of bytes written into rInput, or 0 on failure.
-	int result = WideCharToMultiByte(CP_UTF7, 0, output.ToString(), output.Length, rInput, rInput.Length, new System.IntPtr(0), out defaultCharUsed) ;
+	int result = WideCharToMultiByte(CP_UTF7, 0, output.ToString(), output.Length, rInput, rInput.Length, System.IntPtr.Zero, out defaultCharUsed) ;
 
 	System.Console.WriteLine(result + ", " + rInput + ", " + Encoding.UTF7.GetString(rInput)) ;
     }
